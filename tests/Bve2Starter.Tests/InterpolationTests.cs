@@ -1,0 +1,49 @@
+using Xunit;
+
+namespace Bve2Starter.Tests
+{
+	public class InterpolationTests
+	{
+		/// <summary>Builds a 24-bit buffer with 4-byte-padded rows from grey values given row by row; -1 is the key colour.</summary>
+		private static byte[] Grey(int Width, int Height, params int[] Values)
+		{
+			int Stride = (3 * Width + 3) >> 2 << 2;
+			byte[] Data = new byte[Stride * Height];
+			for (int i = 0; i < Values.Length; i++)
+			{
+				int Offset = i / Width * Stride + 3 * (i % Width);
+				Data[Offset] = (byte)(Values[i] < 0 ? 255 : Values[i]);
+				Data[Offset + 1] = (byte)(Values[i] < 0 ? 0 : Values[i]);
+				Data[Offset + 2] = (byte)(Values[i] < 0 ? 0 : Values[i]);
+			}
+			return Data;
+		}
+
+		/// <summary>Reads pixel x,y of a result as its grey value, or -1 for the key colour.</summary>
+		private static int Pixel(byte[] Data, int Width, int x, int y)
+		{
+			int Offset = y * ((3 * Width + 3) >> 2 << 2) + 3 * x;
+			return Data[Offset] == 255 & Data[Offset + 1] == 0 & Data[Offset + 2] == 0 ? -1 : Data[Offset + 2];
+		}
+
+		[Fact]
+		public void BilinearReplacesOneMissingCornerAndBlendsOneVisibleRowOrColumn()
+		{
+			// Target pixel 1,1 of a 2x2 to 4x4 enlargement lies at 0.25,0.25; 2,2 at 0.75,0.75.
+			byte[] Result = Interpolation.EnlargeBilinear(Grey(2, 2, 0, 100, 200, -1), 2, 2, 8, 4, 4);
+			Assert.Equal(65, Pixel(Result, 4, 1, 1));
+			Assert.Equal(-1, Pixel(Result, 4, 2, 2));
+			Assert.Equal(25, Pixel(Interpolation.EnlargeBilinear(Grey(2, 2, 0, 100, -1, -1), 2, 2, 8, 4, 4), 4, 1, 1));
+			Assert.Equal(25, Pixel(Interpolation.EnlargeBilinear(Grey(2, 2, 0, -1, 100, -1), 2, 2, 8, 4, 4), 4, 1, 1));
+		}
+
+		[Fact]
+		public void SupersamplingWeighsPartlyCoveredEdgePixels()
+		{
+			// Three columns into two: 64 and 32 sixty-fourths, then 32 and 64.
+			byte[] Result = Interpolation.ReduceSupersampling(Grey(3, 1, 0, 90, 180), 3, 1, 12, 2, 1);
+			Assert.Equal(30, Pixel(Result, 2, 0, 0));
+			Assert.Equal(150, Pixel(Result, 2, 1, 0));
+		}
+	}
+}
