@@ -174,9 +174,9 @@ namespace Bve2Starter {
 										Pixels[Off + 1] = SourceData[S0P + 1];
 										Pixels[Off + 2] = SourceData[S0P + 2];
 									} else {
-										// Diagonal S0P/S3P blend: S3P gets weight SzC = (2^23 +
-										// sx1p - syu) >> 1 and S0P gets the rest.
-										int SzC = 8388608 + sx1p - syu >> 1;
+										// Diagonal S0P/S3P blend: S3P gets weight SzC = (sx1p +
+										// syu) >> 1 and S0P gets the rest.
+										int SzC = sx1p + syu >> 1;
 										int Sz0C = 8388608 - SzC;
 										Pixels[Off] = (byte)((SourceData[S0P] * Sz0C + SourceData[S3P] * SzC) >> 23);
 										Pixels[Off + 1] = (byte)((SourceData[S0P + 1] * Sz0C + SourceData[S3P + 1] * SzC) >> 23);
@@ -465,7 +465,7 @@ namespace Bve2Starter {
 									Pixels[Off + 1] = SourceData[S0P + 1];
 									Pixels[Off + 2] = SourceData[S0P + 2];
 								} else {
-									int SzC = 8388608 + sx1p - syu >> 1;
+									int SzC = sx1p + syu >> 1;
 									int Sz0C = 8388608 - SzC;
 									Pixels[Off] = (byte)((SourceData[S0P] * Sz0C + SourceData[S3P] * SzC) >> 23);
 									Pixels[Off + 1] = (byte)((SourceData[S0P + 1] * Sz0C + SourceData[S3P + 1] * SzC) >> 23);

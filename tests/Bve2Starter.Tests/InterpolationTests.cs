@@ -38,6 +38,19 @@ namespace Bve2Starter.Tests
 		}
 
 		[Fact]
+		public void DiagonalBlendWeighsTheLowerRightCornerByItsDistance()
+		{
+			// Only the diagonal is visible; target pixels 3,3 and 4,4 lie a quarter and three
+			// quarters of the way from source pixel 1,1 to 2,2.
+			byte[] Source = Grey(4, 4, 200, -1, -1, -1, -1, 200, -1, -1, -1, -1, 50, -1, -1, -1, -1, 50);
+			foreach (byte[] Result in new byte[][] { Interpolation.EnlargeBilinear(Source, 4, 4, 12, 8, 8), Interpolation.EnlargeBicubic(Source, 4, 4, 12, 8, 8) })
+			{
+				Assert.Equal(162, Pixel(Result, 8, 3, 3));
+				Assert.Equal(87, Pixel(Result, 8, 4, 4));
+			}
+		}
+
+		[Fact]
 		public void SupersamplingWeighsPartlyCoveredEdgePixels()
 		{
 			// Three columns into two: 64 and 32 sixty-fourths, then 32 and 64.
