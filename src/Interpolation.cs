@@ -331,14 +331,15 @@ namespace Bve2Starter {
 				if (S0Y != S0Y0) {
 					if (S0Y == S1Y0) {
 						// When the new upper row is the previous lower row, the arrays are swapped
-						// so its tangents are reused. The old upper tables then become scratch
-						// space for the new lower row.
+						// so its tangents are reused. The lower tables then hold the old upper row,
+						// which S1Y0 records, so they are refilled below for the new lower row.
 						int[] TX = MX0;
 						int[] TY = MY0;
 						MX0 = MX1;
 						MY0 = MY1;
 						MX1 = TX;
 						MY1 = TY;
+						S1Y0 = S0Y0;
 					} else {
 						UpdateBicubicTangents(SourceData, SourceWidth, SourceHeight, SourceStride, Y0, S0Y, MX0, MY0);
 					}
@@ -435,16 +436,16 @@ namespace Bve2Starter {
 									// Hermite takes t in 64ths: (sx1p + 65536) >> 17 rounds the
 									// 23-bit fraction to 0..64, so a fraction of 4194304 (one
 									// half) gives 32.
-									int S0P0 = Hermite(S0R, S0MX, S1R, MX0[3 * sx2], sx1p + 65536 >> 17);
+									int S0P0 = Hermite(S0R, S0MX, S1R, MX0[3 * sx2 + RC], sx1p + 65536 >> 17);
 									// The lower row uses the cached horizontal tangents at indices
-									// 3 * sx0 and 3 * sx2 of MX1.
-									int S1P0 = Hermite(S2R, MX1[3 * sx0], S3R, MX1[3 * sx2], sx1p + 65536 >> 17);
+									// 3 * sx0 + RC and 3 * sx2 + RC of MX1.
+									int S1P0 = Hermite(S2R, MX1[3 * sx0 + RC], S3R, MX1[3 * sx2 + RC], sx1p + 65536 >> 17);
 									// Vertical tangents at the sample position are interpolated
 									// linearly along x between the two columns. Table values stay
 									// within -255..255, so the products fit in int before the >>
 									// 23.
-									int S0Q0 = S0MY * SuC + MY0[3 * sx2] * sx1p >> 23;
-									int S1Q0 = MY1[3 * sx0] * SuC + MY1[3 * sx2] * sx1p >> 23;
+									int S0Q0 = S0MY * SuC + MY0[3 * sx2 + RC] * sx1p >> 23;
+									int S1Q0 = MY1[3 * sx0 + RC] * SuC + MY1[3 * sx2 + RC] * sx1p >> 23;
 									// The last Hermite runs down the column between the two row
 									// results, with t taken from the y fraction.
 									int S0SPZ = Hermite(S0P0, S0Q0, S1P0, S1Q0, syu + 65536 >> 17);
@@ -486,10 +487,10 @@ namespace Bve2Starter {
 									int S1R = S0R + S3R >> 1;
 									int S1MX = S1R - S0R;
 									int S1MY = S3R - S1R;
-									int S0P0 = Hermite(S0R, MX0[3 * sx0], S1R, S1MX, sx1p + 65536 >> 17);
-									int S1P0 = Hermite(S2R, MX1[3 * sx0], S3R, MX1[3 * sx2], sx1p + 65536 >> 17);
-									int S0Q0 = MY0[3 * sx0] * SuC + S1MY * sx1p >> 23;
-									int S1Q0 = MY1[3 * sx0] * SuC + MY1[3 * sx2] * sx1p >> 23;
+									int S0P0 = Hermite(S0R, MX0[3 * sx0 + RC], S1R, S1MX, sx1p + 65536 >> 17);
+									int S1P0 = Hermite(S2R, MX1[3 * sx0 + RC], S3R, MX1[3 * sx2 + RC], sx1p + 65536 >> 17);
+									int S0Q0 = MY0[3 * sx0 + RC] * SuC + S1MY * sx1p >> 23;
+									int S1Q0 = MY1[3 * sx0 + RC] * SuC + MY1[3 * sx2 + RC] * sx1p >> 23;
 									int S0SPZ2 = Hermite(S0P0, S0Q0, S1P0, S1Q0, syu + 65536 >> 17);
 									if (S0SPZ2 < 0) {
 										Pixels[Off + RC] = 0;
@@ -514,10 +515,10 @@ namespace Bve2Starter {
 									int S2R = S0R + S3R >> 1;
 									int S2MX = S3R - S2R;
 									int S2MY = S2R - S0R;
-									int S0P0 = Hermite(S0R, MX0[3 * sx0], S1R, MX0[3 * sx2], sx1p + 65536 >> 17);
-									int S1P0 = Hermite(S2R, S2MX, S3R, MX1[3 * sx2], sx1p + 65536 >> 17);
-									int S0SPQ = MY0[3 * sx0] * SuC + MY0[3 * sx2] * sx1p >> 23;
-									int S1SPQ = S2MY * SuC + MY1[3 * sx2] * sx1p >> 23;
+									int S0P0 = Hermite(S0R, MX0[3 * sx0 + RC], S1R, MX0[3 * sx2 + RC], sx1p + 65536 >> 17);
+									int S1P0 = Hermite(S2R, S2MX, S3R, MX1[3 * sx2 + RC], sx1p + 65536 >> 17);
+									int S0SPQ = MY0[3 * sx0 + RC] * SuC + MY0[3 * sx2 + RC] * sx1p >> 23;
+									int S1SPQ = S2MY * SuC + MY1[3 * sx2 + RC] * sx1p >> 23;
 									int S0SPZ2 = Hermite(S0P0, S0SPQ, S1P0, S1SPQ, syu + 65536 >> 17);
 									if (S0SPZ2 < 0) {
 										Pixels[Off + RC] = 0;
@@ -537,10 +538,10 @@ namespace Bve2Starter {
 								int S3P1 = S1R + S2R >> 1;
 								int S3MX = S3P1 - S2R;
 								int S3MY = S3P1 - S1R;
-								int S0P0 = Hermite(S0R, MX0[3 * sx0], S1R, MX0[3 * sx2], sx1p + 65536 >> 17);
-								int S1P0 = Hermite(S2R, MX1[3 * sx0], S3P1, S3MX, sx1p + 65536 >> 17);
-								int S0SPQ = MY0[3 * sx0] * SuC + MY0[3 * sx2] * sx1p >> 23;
-								int S1SPQ = MY1[3 * sx0] * SuC + S3MY * sx1p >> 23;
+								int S0P0 = Hermite(S0R, MX0[3 * sx0 + RC], S1R, MX0[3 * sx2 + RC], sx1p + 65536 >> 17);
+								int S1P0 = Hermite(S2R, MX1[3 * sx0 + RC], S3P1, S3MX, sx1p + 65536 >> 17);
+								int S0SPQ = MY0[3 * sx0 + RC] * SuC + MY0[3 * sx2 + RC] * sx1p >> 23;
+								int S1SPQ = MY1[3 * sx0 + RC] * SuC + S3MY * sx1p >> 23;
 								int S0SPZ2 = Hermite(S0P0, S0SPQ, S1P0, S1SPQ, syu + 65536 >> 17);
 								if (S0SPZ2 < 0) {
 									Pixels[Off + RC] = 0;
@@ -556,10 +557,10 @@ namespace Bve2Starter {
 								int S3R = SourceData[S3P + RC];
 								// All corners are visible, so every tangent comes from the cached
 								// tables.
-								int S0P0 = Hermite(S0R, MX0[3 * sx0], S1R, MX0[3 * sx2], sx1p + 65536 >> 17);
-								int S1P0 = Hermite(S2R, MX1[3 * sx0], S3R, MX1[3 * sx2], sx1p + 65536 >> 17);
-								int S0Q0 = MY0[3 * sx0] * SuC + MY0[3 * sx2] * sx1p >> 23;
-								int S1Q0 = MY1[3 * sx0] * SuC + MY1[3 * sx2] * sx1p >> 23;
+								int S0P0 = Hermite(S0R, MX0[3 * sx0 + RC], S1R, MX0[3 * sx2 + RC], sx1p + 65536 >> 17);
+								int S1P0 = Hermite(S2R, MX1[3 * sx0 + RC], S3R, MX1[3 * sx2 + RC], sx1p + 65536 >> 17);
+								int S0Q0 = MY0[3 * sx0 + RC] * SuC + MY0[3 * sx2 + RC] * sx1p >> 23;
+								int S1Q0 = MY1[3 * sx0 + RC] * SuC + MY1[3 * sx2 + RC] * sx1p >> 23;
 								int S0SPZ = Hermite(S0P0, S0Q0, S1P0, S1Q0, syu + 65536 >> 17);
 								if (S0SPZ < 0) {
 									Pixels[Off + RC] = 0;

@@ -51,6 +51,46 @@ namespace Bve2Starter.Tests
 		}
 
 		[Fact]
+		public void BicubicTreatsEveryChannelAlike()
+		{
+			// A ramp in blue with red flat, and the same with the channels swapped.
+			byte[] Blue = new byte[40];
+			byte[] Red = new byte[40];
+			for (int i = 0; i < 12; i++)
+			{
+				int Offset = i / 6 * 20 + 3 * (i % 6);
+				Blue[Offset] = Red[Offset + 2] = (byte)(40 * (i % 6));
+				Blue[Offset + 2] = Red[Offset] = 100;
+			}
+			byte[] BlueResult = Interpolation.EnlargeBicubic(Blue, 6, 2, 20, 24, 2);
+			byte[] RedResult = Interpolation.EnlargeBicubic(Red, 6, 2, 20, 24, 2);
+			for (int i = 0; i < BlueResult.Length; i += 3)
+			{
+				Assert.Equal(new int[] { BlueResult[i], BlueResult[i + 2] }, new int[] { RedResult[i + 2], RedResult[i] });
+			}
+		}
+
+		[Fact]
+		public void BicubicGivesAMirroredImageAMirroredResult()
+		{
+			// Rows 1 and 4 ramp across, the others are flat: the image is its own mirror top to bottom,
+			// and so is the result, up to rounding.
+			int[] Values = new int[36];
+			for (int i = 0; i < 36; i++)
+			{
+				Values[i] = i / 6 == 1 | i / 6 == 4 ? 40 * (i % 6) : 100;
+			}
+			byte[] Result = Interpolation.EnlargeBicubic(Grey(6, 6, Values), 6, 6, 20, 24, 24);
+			for (int y = 0; y < 12; y++)
+			{
+				for (int x = 0; x < 24; x++)
+				{
+					Assert.InRange(Pixel(Result, 24, x, y) - Pixel(Result, 24, x, 23 - y), -1, 1);
+				}
+			}
+		}
+
+		[Fact]
 		public void SupersamplingWeighsPartlyCoveredEdgePixels()
 		{
 			// Three columns into two: 64 and 32 sixty-fourths, then 32 and 64.
