@@ -9,10 +9,8 @@ namespace Bve2Starter.Tests
 		[Fact]
 		public void MainResizesTheTrainAndRejectsAWrongNumberOfArguments()
 		{
-			string Source = TrainFolder.Make();
-			string Target = Path.Combine(TrainFolder.Make(), "out");
-			File.WriteAllLines(Path.Combine(Source, "panel.cfg"), new string[] { "[Panel]", "Background = panel", "Center = 240,180" });
-			TrainFolder.Image(Path.Combine(Source, "panel.bmp"), 48, 36, (x, y) => Color.FromArgb(x * 5, y * 7, 100));
+			string Source = TrainFolder.Make(new string[] { "[Panel]", "Background = panel", "Center = 240,180" }, TrainFolder.Image("panel.bmp", 48, 36, (x, y) => Color.FromArgb(x * 5, y * 7, 100)));
+			string Target = Path.Combine(Source, "out");
 			File.WriteAllText(Path.Combine(Source, "train.dat"), "train");
 			File.WriteAllText(Path.Combine(Source, "horn.wav"), "sound");
 			Assert.Equal(0, Program.Main(new string[] { Source, Target, "960", "720", "Bilinear" }));

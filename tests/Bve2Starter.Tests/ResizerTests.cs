@@ -9,29 +9,13 @@ namespace Bve2Starter.Tests
 	{
 		private static readonly Color Key = Color.FromArgb(0, 0, 255);
 
-		/// <summary>Makes a train folder holding panel.cfg and the named images.</summary>
-		private static string Train(string[] Config, params Action<string>[] Images)
-		{
-			string Source = TrainFolder.Make();
-			File.WriteAllLines(Path.Combine(Source, "panel.cfg"), Config);
-			foreach (Action<string> Image in Images)
-			{
-				Image(Source);
-			}
-			return Source;
-		}
-
-		/// <summary>Resizes such a train into its subfolder out, which it returns.</summary>
+		/// <summary>Resizes a train made of these lines and images into its subfolder out, which it returns.</summary>
 		private static string Resize(int TargetWidth, Program.CabInterpolationMethod Method, string[] Config, params Action<string>[] Images)
 		{
-			string Target = Path.Combine(Train(Config, Images), "out");
-			Resizer.ResizeTrain(Path.GetDirectoryName(Target), Target, TargetWidth, TargetWidth * 3 / 4, Method);
+			string Source = TrainFolder.Make(Config, Images);
+			string Target = Path.Combine(Source, "out");
+			Resizer.ResizeTrain(Source, Target, TargetWidth, TargetWidth * 3 / 4, Method);
 			return Target;
-		}
-
-		private static Action<string> Image(string Title, int Width, int Height, Func<int, int, Color> Pixel)
-		{
-			return Folder => TrainFolder.Image(Path.Combine(Folder, Title), Width, Height, Pixel);
 		}
 
 		private static Bitmap Load(string Target, string Title)
@@ -42,10 +26,8 @@ namespace Bve2Starter.Tests
 		[Fact]
 		public void NoneCopiesImagesAndTrainFilesAndRewritesNumbers()
 		{
-			string Source = TrainFolder.Make();
+			string Source = TrainFolder.Make(new string[] { "[Panel]", "Background = panel", "Center = 240,180", "Corner = 3, 5", "[Needle]", "Radius = 21", "Width = 4", "[Speedometer]", "AtcRadius = 10", "Size = 7,9" }, TrainFolder.Image("panel.bmp", 5, 3, (x, y) => Color.FromArgb(x * 40, y * 60, 7)));
 			string Target = Path.Combine(Source, "out");
-			TrainFolder.Image(Path.Combine(Source, "panel.bmp"), 5, 3, (x, y) => Color.FromArgb(x * 40, y * 60, 7));
-			File.WriteAllLines(Path.Combine(Source, "panel.cfg"), new string[] { "[Panel]", "Background = panel", "Center = 240,180", "Corner = 3, 5", "[Needle]", "Radius = 21", "Width = 4", "[Speedometer]", "AtcRadius = 10", "Size = 7,9" });
 			foreach (string Name in new string[] { "horn.wav", "train.dat", "train.txt", "train.bmp", "notes.txt", "spare.bmp" })
 			{
 				File.WriteAllText(Path.Combine(Source, Name), Name);
@@ -63,7 +45,7 @@ namespace Bve2Starter.Tests
 		[Fact]
 		public void NearestNeighborEnlargementKeepsSolidColours()
 		{
-			string Target = Resize(960, Program.CabInterpolationMethod.NearestNeighbor, new string[] { "[Panel]" }, Image("panel.bmp", 10, 6, (x, y) => x < 5 ? Color.Red : Color.Lime));
+			string Target = Resize(960, Program.CabInterpolationMethod.NearestNeighbor, new string[] { "[Panel]" }, TrainFolder.Image("panel.bmp", 10, 6, (x, y) => x < 5 ? Color.Red : Color.Lime));
 			using (Bitmap Panel = Load(Target, "panel.bmp"))
 			{
 				Assert.Equal(new Size(20, 12), Panel.Size);
@@ -76,7 +58,7 @@ namespace Bve2Starter.Tests
 		public void BilinearEnlargementBlendsVisiblePixelsAndKeepsTheKeyColour()
 		{
 			// Target columns 1, 2 and 4 lie at source positions 0.25, 0.75 and 1.75.
-			string Target = Resize(960, Program.CabInterpolationMethod.Bilinear, new string[] { "[Panel]" }, Image("panel.bmp", 3, 2, (x, y) => x == 0 ? Color.Black : x == 1 ? Color.FromArgb(200, 200, 200) : Key));
+			string Target = Resize(960, Program.CabInterpolationMethod.Bilinear, new string[] { "[Panel]" }, TrainFolder.Image("panel.bmp", 3, 2, (x, y) => x == 0 ? Color.Black : x == 1 ? Color.FromArgb(200, 200, 200) : Key));
 			using (Bitmap Panel = Load(Target, "panel.bmp"))
 			{
 				Assert.Equal(new Size(6, 4), Panel.Size);
@@ -89,7 +71,7 @@ namespace Bve2Starter.Tests
 		[Fact]
 		public void BicubicEnlargementKeepsARampLinearAndTheKeyColour()
 		{
-			string Target = Resize(1920, Program.CabInterpolationMethod.Bicubic, new string[] { "[Panel]" }, Image("panel.bmp", 7, 2, (x, y) => x < 6 ? Color.FromArgb(40 * x, 40 * x, 40 * x) : Key));
+			string Target = Resize(1920, Program.CabInterpolationMethod.Bicubic, new string[] { "[Panel]" }, TrainFolder.Image("panel.bmp", 7, 2, (x, y) => x < 6 ? Color.FromArgb(40 * x, 40 * x, 40 * x) : Key));
 			using (Bitmap Panel = Load(Target, "panel.bmp"))
 			{
 				Assert.Equal(new Size(28, 8), Panel.Size);
@@ -105,7 +87,7 @@ namespace Bve2Starter.Tests
 		public void ReductionAveragesVisiblePixelsAndKeepsKeySpans()
 		{
 			Color[] Block = new Color[] { Color.FromArgb(100, 100, 100), Color.FromArgb(200, 200, 200), Key, Color.Black };
-			string Target = Resize(240, Program.CabInterpolationMethod.Bicubic, new string[] { "[Panel]" }, Image("panel.bmp", 4, 4, (x, y) => x < 2 & y < 2 ? Block[2 * y + x] : Key));
+			string Target = Resize(240, Program.CabInterpolationMethod.Bicubic, new string[] { "[Panel]" }, TrainFolder.Image("panel.bmp", 4, 4, (x, y) => x < 2 & y < 2 ? Block[2 * y + x] : Key));
 			using (Bitmap Panel = Load(Target, "panel.bmp"))
 			{
 				Assert.Equal(new Size(2, 2), Panel.Size);
@@ -117,9 +99,8 @@ namespace Bve2Starter.Tests
 		[Fact]
 		public void PanelFolderIsTheSmallestReachingTheTargetOrTheLargest()
 		{
-			string Source = TrainFolder.Make();
+			string Source = TrainFolder.Make(new string[] { "[Panel]", "Center = 48,0" });
 			string Target = Path.Combine(Source, "out");
-			File.WriteAllLines(Path.Combine(Source, "panel.cfg"), new string[] { "[Panel]", "Center = 48,0" });
 			foreach (int Width in new int[] { 640, 1024, 1280 })
 			{
 				Directory.CreateDirectory(Path.Combine(Source, "p" + Width));
@@ -140,7 +121,7 @@ namespace Bve2Starter.Tests
 		{
 			// Factor 1.5; plain scaling would give 45x150, 24x300 and 96x50.
 			string Target = Resize(720, Program.CabInterpolationMethod.Bilinear, new string[] { "[BrakeIndicator]", "Image = needle", "Width = 15", "[DigitalIndicator]", "Number = digits", "Size = 16, 7", "[Speedometer]", "Atc = atc" },
-				Image("needle.bmp", 30, 100, (x, y) => Color.Gray), Image("digits.bmp", 16, 200, (x, y) => Color.Gray), Image("atc.bmp", 64, 33, (x, y) => Color.Gray));
+				TrainFolder.Image("needle.bmp", 30, 100, (x, y) => Color.Gray), TrainFolder.Image("digits.bmp", 16, 200, (x, y) => Color.Gray), TrainFolder.Image("atc.bmp", 64, 33, (x, y) => Color.Gray));
 			foreach (Tuple<string, Size> Expected in new Tuple<string, Size>[] { Tuple.Create("needle.bmp", new Size(44, 150)), Tuple.Create("digits.bmp", new Size(24, 286)), Tuple.Create("atc.bmp", new Size(97, 50)) })
 			{
 				using (Bitmap Bitmap = Load(Target, Expected.Item1))
@@ -153,12 +134,12 @@ namespace Bve2Starter.Tests
 		[Fact]
 		public void BackgroundKeyChoosesTheImageScaledForThePanel()
 		{
-			string Target = Resize(960, Program.CabInterpolationMethod.Bilinear, new string[] { "[Panel]" }, Image("panel.bmp", 4, 3, (x, y) => Color.Gray));
+			string Target = Resize(960, Program.CabInterpolationMethod.Bilinear, new string[] { "[Panel]" }, TrainFolder.Image("panel.bmp", 4, 3, (x, y) => Color.Gray));
 			using (Bitmap Panel = Load(Target, "panel.bmp"))
 			{
 				Assert.Equal(new Size(8, 6), Panel.Size);
 			}
-			Target = Resize(960, Program.CabInterpolationMethod.Bilinear, new string[] { "[Panel]", "Background = cab.bmp" }, Image("panel.bmp", 4, 3, (x, y) => Color.Gray), Image("cab.bmp", 5, 2, (x, y) => Color.Gray));
+			Target = Resize(960, Program.CabInterpolationMethod.Bilinear, new string[] { "[Panel]", "Background = cab.bmp" }, TrainFolder.Image("panel.bmp", 4, 3, (x, y) => Color.Gray), TrainFolder.Image("cab.bmp", 5, 2, (x, y) => Color.Gray));
 			using (Bitmap Cab = Load(Target, "cab.bmp"))
 			{
 				Assert.Equal(new Size(10, 4), Cab.Size);
@@ -171,7 +152,7 @@ namespace Bve2Starter.Tests
 		{
 			string Target = Resize(960, Program.CabInterpolationMethod.Bilinear, new string[] { "[Panel]", "Background = gone", "Center = 1,2" });
 			Assert.Contains("Center=2,4", File.ReadAllLines(Path.Combine(Target, "panel.cfg")));
-			string Source = Train(new string[] { "[BrakeIndicator]", "Image = needle", "Width = wide" }, Image("needle.bmp", 30, 10, (x, y) => Color.Gray));
+			string Source = TrainFolder.Make(new string[] { "[BrakeIndicator]", "Image = needle", "Width = wide" }, TrainFolder.Image("needle.bmp", 30, 10, (x, y) => Color.Gray));
 			Target = Path.Combine(Source, "out");
 			Assert.Throws<FormatException>(() => Resizer.ResizeTrain(Source, Target, 960, 720, Program.CabInterpolationMethod.Bilinear));
 			using (Bitmap Needle = Load(Target, "needle.bmp"))
