@@ -50,6 +50,9 @@ namespace Bve2Starter
 			{
 				Lines[i] = Lines[i].Trim();
 			}
+			// The width and size scans below read the values as given, since this pass rewrites
+			// Lines in place and such a line may come before the image it measures.
+			string[] SourceLines = (string[])Lines.Clone();
 			// resize
 			string CurrentSection = "";
 			// For example, a target of 1024 with a reference of 640 gives 1.6. Every coordinate,
@@ -148,13 +151,13 @@ namespace Bve2Starter
 										}
 										else
 										{
-											int l = Lines[k].IndexOf("=");
+											int l = SourceLines[k].IndexOf("=");
 											if (l > 0)
 											{
-												string Key2 = Lines[k].Substring(0, l).TrimEnd().ToLowerInvariant();
+												string Key2 = SourceLines[k].Substring(0, l).TrimEnd().ToLowerInvariant();
 												if (Key2 == "width")
 												{
-													string Value2 = Lines[k].Substring(l + 1).TrimStart();
+													string Value2 = SourceLines[k].Substring(l + 1).TrimStart();
 													try
 													{
 														int oldNeedleWidth = int.Parse(Value2, CultureInfo.InvariantCulture);
@@ -214,13 +217,13 @@ namespace Bve2Starter
 										{
 											break;
 										}
-										int l = Lines[k].IndexOf("=");
+										int l = SourceLines[k].IndexOf("=");
 										if (l > 0)
 										{
-											string Key2 = Lines[k].Substring(0, l).TrimEnd().ToLowerInvariant();
+											string Key2 = SourceLines[k].Substring(0, l).TrimEnd().ToLowerInvariant();
 											if (Key2 == "size")
 											{
-												string Value2 = Lines[k].Substring(l + 1).TrimStart();
+												string Value2 = SourceLines[k].Substring(l + 1).TrimStart();
 												try
 												{
 													// With no comma, IndexOf returns -1 and Substring(0)

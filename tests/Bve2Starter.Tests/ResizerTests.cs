@@ -119,14 +119,18 @@ namespace Bve2Starter.Tests
 		[Fact]
 		public void SectionsGiveTheirOwnImageSizes()
 		{
-			// Factor 1.5; plain scaling would give 45x150, 24x300 and 96x50.
-			string Target = Resize(720, Program.CabInterpolationMethod.Bilinear, new string[] { "[BrakeIndicator]", "Image = needle", "Width = 15", "[DigitalIndicator]", "Number = digits", "Size = 16, 7", "[Speedometer]", "Atc = atc" },
-				TrainFolder.Image("needle.bmp", 30, 100, (x, y) => Color.Gray), TrainFolder.Image("digits.bmp", 16, 200, (x, y) => Color.Gray), TrainFolder.Image("atc.bmp", 64, 33, (x, y) => Color.Gray));
-			foreach (Tuple<string, Size> Expected in new Tuple<string, Size>[] { Tuple.Create("needle.bmp", new Size(44, 150)), Tuple.Create("digits.bmp", new Size(24, 286)), Tuple.Create("atc.bmp", new Size(97, 50)) })
+			// Factor 1.5; plain scaling would give 45x150, 24x300 and 96x50, whether the Width and
+			// Size lines come after their images or before them.
+			foreach (string[] Config in new string[][] { new string[] { "[BrakeIndicator]", "Image = needle", "Width = 15", "[DigitalIndicator]", "Number = digits", "Size = 16, 7", "[Speedometer]", "Atc = atc" }, new string[] { "[BrakeIndicator]", "Width = 15", "Image = needle", "[DigitalIndicator]", "Size = 16, 7", "Number = digits", "[Speedometer]", "Atc = atc" } })
 			{
-				using (Bitmap Bitmap = Load(Target, Expected.Item1))
+				string Target = Resize(720, Program.CabInterpolationMethod.Bilinear, Config,
+					TrainFolder.Image("needle.bmp", 30, 100, (x, y) => Color.Gray), TrainFolder.Image("digits.bmp", 16, 200, (x, y) => Color.Gray), TrainFolder.Image("atc.bmp", 64, 33, (x, y) => Color.Gray));
+				foreach (Tuple<string, Size> Expected in new Tuple<string, Size>[] { Tuple.Create("needle.bmp", new Size(44, 150)), Tuple.Create("digits.bmp", new Size(24, 286)), Tuple.Create("atc.bmp", new Size(97, 50)) })
 				{
-					Assert.Equal(Expected.Item2, Bitmap.Size);
+					using (Bitmap Bitmap = Load(Target, Expected.Item1))
+					{
+						Assert.Equal(Expected.Item2, Bitmap.Size);
+					}
 				}
 			}
 		}
