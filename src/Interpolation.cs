@@ -713,19 +713,19 @@ namespace Bve2Starter {
 			int kx0 = SourceWidth / TargetWidth;
 			double kX = (double)SourceWidth / (double)TargetWidth;
 			int dkx = (int)Math.Round((kX - Math.Floor(kX)) * 1073741824.0);
-			int sx = 0;
-			int sxu = 0;
+			int sy = 0;
+			int syu = 0;
 			int ky0 = SourceHeight / TargetHeight;
 			double kY = (double)SourceHeight / (double)TargetHeight;
 			int dky = (int)Math.Round((kY - Math.Floor(kY)) * 1073741824.0);
-			// sx with sxu marks the row where the current vertical span starts, and ky with kyu
+			// sy with syu marks the row where the current vertical span starts, and ky with kyu
 			// the row where it ends.
-			int ky = sx + ky0;
-			int kyu = sxu + dky;
+			int ky = sy + ky0;
+			int kyu = syu + dky;
 			// Conversion
 			if (kyu > 1073741824) {
 				kyu -= 1073741824;
-				sx++;
+				sy++;
 			}
 			byte[] Pixels = new byte[TargetStride * TargetHeight];
 			// Off0 runs through the output without being reset per row. Off1 is the number of
@@ -751,7 +751,7 @@ namespace Bve2Starter {
 				// Edge weights are in 64ths: the end fraction >> 24 is the covered part of the
 				// last row, and 64 minus the start fraction >> 24 is the covered part of the first
 				// row.
-				int kyuoc = 64 - (sxu >> 24);
+				int kyuoc = 64 - (syu >> 24);
 				// Loop for X axis
 				for (int x = 0; x < TargetWidth; x++) {
 					// Interpolation rates
@@ -761,19 +761,19 @@ namespace Bve2Starter {
 					// column 1 covers column 1 at 32 and column 2 at 64.
 					int kxuoc = 64 - (kxu >> 24);
 					// Interpolation sum buffers
-					int sz = 0;
-					int sy = 0;
-					int sx0 = 0;
+					int sb = 0;
+					int sg = 0;
+					int sr = 0;
 					// The sums collect weighted channel totals, and sk the total weight, of
 					// visible pixels only.
 					int sk = 0;
 					// Interpolation source
-					for (int py = sx; py <= ky; py++) {
+					for (int py = sy; py <= ky; py++) {
 						// Rows and columns past the image edge are skipped; they are reached when
 						// a span ends exactly on the last pixel.
 						if (py < SourceHeight) {
 							// Interpolation rate calculation
-							int kc = py == sx ? kyuoc : py == ky ? kyuo : 64;
+							int kc = py == sy ? kyuoc : py == ky ? kyuo : 64;
 							// Interpolation source
 							for (int px = kx; px <= ksx; px++) {
 								if (px < SourceWidth) {
@@ -787,9 +787,9 @@ namespace Bve2Starter {
 										int kr = px == kx ? kxuoc : px == ksx ? kxuo : 64;
 										// kz is at most 64 * 64 = 4096, for a fully covered pixel.
 										int kz = kr * kc;
-										sz += b * kz;
-										sy += g * kz;
-										sx0 += r * kz;
+										sb += b * kz;
+										sg += g * kz;
+										sr += r * kz;
 										sk += kz;
 									}
 								}
@@ -800,9 +800,9 @@ namespace Bve2Starter {
 					if (sk > 0) {
 						// Integer division truncates: a total of 1000 over a weight of 64 gives
 						// 15.
-						Pixels[Off0] = (byte)(sz / sk);
-						Pixels[Off0 + 1] = (byte)(sy / sk);
-						Pixels[Off0 + 2] = (byte)(sx0 / sk);
+						Pixels[Off0] = (byte)(sb / sk);
+						Pixels[Off0 + 1] = (byte)(sg / sk);
+						Pixels[Off0 + 2] = (byte)(sr / sk);
 					} else {
 						// The span holds no visible pixel with nonzero weight, so the target pixel
 						// gets the key colour.
@@ -829,10 +829,10 @@ namespace Bve2Starter {
 				// Row padding
 				Off0 += Off1;
 				// Interpolation source coordinates
-				sx = ky;
+				sy = ky;
 				// After each row the vertical span moves down the same way, with the old end
 				// becoming the new start.
-				sxu = kyu;
+				syu = kyu;
 				// Interpolation source coordinates
 				ky += ky0;
 				kyu += dky;
