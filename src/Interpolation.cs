@@ -213,13 +213,12 @@ namespace Bve2Starter {
 									for (int RC = 0; RC < 3; RC++) {
 										int S0R = SourceData[S0P + RC];
 										int S1R = SourceData[S1P + RC];
-										// S2R here reads the lower-right pixel S3P. S0SP, the mean
-										// of S0R and that value, stands in for the missing
-										// lower-left corner.
-										int S2R = SourceData[S3P + RC];
-										int S0SP = S0R + S2R >> 1;
+										int S3R = SourceData[S3P + RC];
+										// The missing lower-left corner becomes the mean of S0R
+										// and S3R.
+										int S2SP = S0R + S3R >> 1;
 										int S0SR = (S0R * sx1pc + S1R * sx1p) >> 23;
-										int S1SR = (S0SP * sx1pc + S2R * sx1p) >> 23;
+										int S1SR = (S2SP * sx1pc + S3R * sx1p) >> 23;
 										int S0SRZ = (S0SR * syup + S1SR * syu) >> 23;
 										Pixels[Off + RC] = (byte)S0SRZ;
 									}
