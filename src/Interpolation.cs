@@ -490,11 +490,11 @@ namespace Bve2Starter {
 									int S1P0 = Hermite(S2R, MX1[3 * sx0 + RC], S3R, MX1[3 * sx2 + RC], sx1p + 65536 >> 17);
 									int S0Q0 = MY0[3 * sx0 + RC] * SuC + S1MY * sx1p >> 23;
 									int S1Q0 = MY1[3 * sx0 + RC] * SuC + MY1[3 * sx2 + RC] * sx1p >> 23;
-									int S0SPZ2 = Hermite(S0P0, S0Q0, S1P0, S1Q0, syu + 65536 >> 17);
-									if (S0SPZ2 < 0) {
+									int S0SPZ = Hermite(S0P0, S0Q0, S1P0, S1Q0, syu + 65536 >> 17);
+									if (S0SPZ < 0) {
 										Pixels[Off + RC] = 0;
 									} else {
-										Pixels[Off + RC] = S0SPZ2 > 255 ? (byte)255 : (byte)S0SPZ2;
+										Pixels[Off + RC] = S0SPZ > 255 ? (byte)255 : (byte)S0SPZ;
 									}
 								}
 							}
@@ -516,13 +516,13 @@ namespace Bve2Starter {
 									int S2MY = S2R - S0R;
 									int S0P0 = Hermite(S0R, MX0[3 * sx0 + RC], S1R, MX0[3 * sx2 + RC], sx1p + 65536 >> 17);
 									int S1P0 = Hermite(S2R, S2MX, S3R, MX1[3 * sx2 + RC], sx1p + 65536 >> 17);
-									int S0SPQ = MY0[3 * sx0 + RC] * SuC + MY0[3 * sx2 + RC] * sx1p >> 23;
-									int S1SPQ = S2MY * SuC + MY1[3 * sx2 + RC] * sx1p >> 23;
-									int S0SPZ2 = Hermite(S0P0, S0SPQ, S1P0, S1SPQ, syu + 65536 >> 17);
-									if (S0SPZ2 < 0) {
+									int S0Q0 = MY0[3 * sx0 + RC] * SuC + MY0[3 * sx2 + RC] * sx1p >> 23;
+									int S1Q0 = S2MY * SuC + MY1[3 * sx2 + RC] * sx1p >> 23;
+									int S0SPZ = Hermite(S0P0, S0Q0, S1P0, S1Q0, syu + 65536 >> 17);
+									if (S0SPZ < 0) {
 										Pixels[Off + RC] = 0;
 									} else {
-										Pixels[Off + RC] = S0SPZ2 > 255 ? (byte)255 : (byte)S0SPZ2;
+										Pixels[Off + RC] = S0SPZ > 255 ? (byte)255 : (byte)S0SPZ;
 									}
 								}
 							}
@@ -534,18 +534,18 @@ namespace Bve2Starter {
 								// The missing lower-right corner becomes the mean of S1R and S2R.
 								// Its tangents are the differences from S2R along x and from S1R
 								// along y.
-								int S3P1 = S1R + S2R >> 1;
-								int S3MX = S3P1 - S2R;
-								int S3MY = S3P1 - S1R;
+								int S3R = S1R + S2R >> 1;
+								int S3MX = S3R - S2R;
+								int S3MY = S3R - S1R;
 								int S0P0 = Hermite(S0R, MX0[3 * sx0 + RC], S1R, MX0[3 * sx2 + RC], sx1p + 65536 >> 17);
-								int S1P0 = Hermite(S2R, MX1[3 * sx0 + RC], S3P1, S3MX, sx1p + 65536 >> 17);
-								int S0SPQ = MY0[3 * sx0 + RC] * SuC + MY0[3 * sx2 + RC] * sx1p >> 23;
-								int S1SPQ = MY1[3 * sx0 + RC] * SuC + S3MY * sx1p >> 23;
-								int S0SPZ2 = Hermite(S0P0, S0SPQ, S1P0, S1SPQ, syu + 65536 >> 17);
-								if (S0SPZ2 < 0) {
+								int S1P0 = Hermite(S2R, MX1[3 * sx0 + RC], S3R, S3MX, sx1p + 65536 >> 17);
+								int S0Q0 = MY0[3 * sx0 + RC] * SuC + MY0[3 * sx2 + RC] * sx1p >> 23;
+								int S1Q0 = MY1[3 * sx0 + RC] * SuC + S3MY * sx1p >> 23;
+								int S0SPZ = Hermite(S0P0, S0Q0, S1P0, S1Q0, syu + 65536 >> 17);
+								if (S0SPZ < 0) {
 									Pixels[Off + RC] = 0;
 								} else {
-									Pixels[Off + RC] = S0SPZ2 > 255 ? (byte)255 : (byte)S0SPZ2;
+									Pixels[Off + RC] = S0SPZ > 255 ? (byte)255 : (byte)S0SPZ;
 								}
 							}
 						} else {
