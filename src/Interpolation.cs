@@ -31,7 +31,7 @@ namespace Bve2Starter {
 				// only 3 * TargetWidth bytes starting at y * TargetStride.
 				byte[] Pixels = new byte[TargetStride * TargetHeight];
 				// Pixel coordinates
-				double stx = (double)(SourceWidth - TargetWidth) / (double)(2 * TargetWidth);
+				double stx = (double)(SourceWidth - TargetWidth) / (2 * TargetWidth);
 				// stx is the source position of the first target pixel centre, measured from the
 				// first source pixel centre. For SourceWidth 2 and TargetWidth 4, stx = -2 / 8 =
 				// -0.25, so sx = -1 and the fraction 0.75 goes into sxp; the negative index is
@@ -40,7 +40,7 @@ namespace Bve2Starter {
 				// Fractions are held as integers out of 8388608 (2^23): 0.75 becomes 6291456, so
 				// the blends below are integer multiplies followed by >> 23.
 				int sxp = (int)Math.Round((stx - Math.Floor(stx)) * 8388608.0);
-				double ddx = (double)SourceWidth / (double)TargetWidth;
+				double ddx = (double)SourceWidth / TargetWidth;
 				// The per-pixel step is split into whole pixels ddx0 and a 23-bit fraction ddxp.
 				// With the sizes above, ddx = 0.5, so ddx0 = 0 and ddxp = 4194304. The second
 				// pixel then lands on 6291456 + 4194304, which carries to sx1 = 0 with fraction
@@ -49,10 +49,10 @@ namespace Bve2Starter {
 				int ddxp = (int)Math.Round((ddx - Math.Floor(ddx)) * 8388608.0);
 				// Rows use the same scheme, with sy the upper source row and syu the 23-bit
 				// distance below it.
-				double sty = (double)(SourceHeight - TargetHeight) / (double)(2 * TargetHeight);
+				double sty = (double)(SourceHeight - TargetHeight) / (2 * TargetHeight);
 				int sy = (int)Math.Floor(sty);
 				int syu = (int)Math.Round((sty - Math.Floor(sty)) * 8388608.0);
-				double ddy = (double)SourceHeight / (double)TargetHeight;
+				double ddy = (double)SourceHeight / TargetHeight;
 				int ddy0 = (int)Math.Floor(ddy);
 				int ddyu = (int)Math.Round((ddy - Math.Floor(ddy)) * 8388608.0);
 				// Loop for Y axis
@@ -292,18 +292,18 @@ namespace Bve2Starter {
 			int TargetStride = (3 * TargetWidth + 3) >> 2 << 2;
 			byte[] Pixels = new byte[TargetStride * TargetHeight];
 			// Pixel coordinates
-			double stx = (double)(SourceWidth - TargetWidth) / (double)(2 * TargetWidth);
+			double stx = (double)(SourceWidth - TargetWidth) / (2 * TargetWidth);
 			// stx, ddx and their fixed-point parts are worked out exactly as in EnlargeBilinear,
 			// so both methods sample the same source positions.
 			int sx = (int)Math.Floor(stx);
 			int sxp = (int)Math.Round((stx - Math.Floor(stx)) * 8388608.0);
-			double ddx = (double)SourceWidth / (double)TargetWidth;
+			double ddx = (double)SourceWidth / TargetWidth;
 			int ddx0 = (int)Math.Floor(ddx);
 			int ddxp = (int)Math.Round((ddx - Math.Floor(ddx)) * 8388608.0);
-			double sty = (double)(SourceHeight - TargetHeight) / (double)(2 * TargetHeight);
+			double sty = (double)(SourceHeight - TargetHeight) / (2 * TargetHeight);
 			int sy = (int)Math.Floor(sty);
 			int syu = (int)Math.Round((sty - Math.Floor(sty)) * 8388608.0);
-			double ddy = (double)SourceHeight / (double)TargetHeight;
+			double ddy = (double)SourceHeight / TargetHeight;
 			int ddy0 = (int)Math.Floor(ddy);
 			int ddyu = (int)Math.Round((ddy - Math.Floor(ddy)) * 8388608.0);
 			// Tangents
@@ -710,12 +710,12 @@ namespace Bve2Starter {
 			int TargetStride = (3 * TargetWidth + 3) >> 2 << 2;
 			// Span sizes are split into a whole part and a fraction held out of 1073741824 (2^30).
 			int kx0 = SourceWidth / TargetWidth;
-			double kX = (double)SourceWidth / (double)TargetWidth;
+			double kX = (double)SourceWidth / TargetWidth;
 			int dkx = (int)Math.Round((kX - Math.Floor(kX)) * 1073741824.0);
 			int sy = 0;
 			int syu = 0;
 			int ky0 = SourceHeight / TargetHeight;
-			double kY = (double)SourceHeight / (double)TargetHeight;
+			double kY = (double)SourceHeight / TargetHeight;
 			int dky = (int)Math.Round((kY - Math.Floor(kY)) * 1073741824.0);
 			// sy with syu marks the row where the current vertical span starts, and ky with kyu
 			// the row where it ends.

@@ -58,7 +58,7 @@ namespace Bve2Starter
 			// For example, a target of 1024 with a reference of 640 gives 1.6. Every coordinate,
 			// size and image below is scaled by this unless a special case computes its own pixel
 			// size.
-			double Factor = (double)TargetWidth / (double)ReferenceWidth;
+			double Factor = (double)TargetWidth / ReferenceWidth;
 			// check if background exists
 			bool HasBackground = false;
 			for (int i = 0; i < Lines.Length; i++)
@@ -178,7 +178,7 @@ namespace Bve2Starter
 														// image. Example: width 15, image 30x100, Factor 1.5
 														// gives f = 2. Math.Round rounds 22.5 to even,
 														// giving 22, so the needle becomes 44x150.
-														double f = (double)Width / (double)oldNeedleWidth;
+														double f = (double)Width / oldNeedleWidth;
 														oldNeedleWidth = (int)Math.Round(oldNeedleWidth * Factor);
 														NeedleWidth = (int)Math.Round(oldNeedleWidth * f);
 														NeedleHeight = (int)Math.Round(Height * Factor);
@@ -250,7 +250,7 @@ namespace Bve2Starter
 														// Then g = 10, the scaled part is 30, and the target
 														// is 24 wide by 300 high, so the height stays an
 														// exact multiple of the scaled value.
-														double g = (double)Height / (double)NumbersWidth;
+														double g = (double)Height / NumbersWidth;
 														NumbersWidth = (int)Math.Round(NumbersWidth * Factor);
 														SliceWidth = (int)Math.Round(NumbersWidth * g);
 														TotalSliceWidth = (int)Math.Round(Width * Factor);
@@ -323,7 +323,7 @@ namespace Bve2Starter
 													// ratio. Example: a 64x32 image at Factor 1.5 gives
 													// height 48, ratio 2 and width 96.
 													int g = (int)Math.Round(h * Factor);
-													double f = (double)w / (double)h;
+													double f = (double)w / h;
 													AtcWidth = (int)Math.Round(g * f);
 													AtcHeight = (int)Math.Round(h * Factor);
 													SuccessfulResize = true;
@@ -542,8 +542,8 @@ namespace Bve2Starter
 				{
 					int w = Image.Width;
 					int h = Image.Height;
-					Width = (int)Math.Round((double)w * FactorX);
-					Height = (int)Math.Round((double)h * FactorY);
+					Width = (int)Math.Round(w * FactorX);
+					Height = (int)Math.Round(h * FactorY);
 				}
 				ResizeImage(Title, SourceFolder, TargetFolder, Width, Height, Method);
 			}
