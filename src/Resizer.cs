@@ -536,14 +536,11 @@ namespace Bve2Starter
 			string SourcePath = Path.Combine(SourceFolder, Title);
 			if (File.Exists(SourcePath))
 			{
-				string TargetPath = System.IO.Path.Combine(TargetFolder, Title);
 				int Width, Height;
 				using (Bitmap Image = (Bitmap)Bitmap.FromFile(SourcePath))
 				{
-					int w = Image.Width;
-					int h = Image.Height;
-					Width = (int)Math.Round(w * FactorX);
-					Height = (int)Math.Round(h * FactorY);
+					Width = (int)Math.Round(Image.Width * FactorX);
+					Height = (int)Math.Round(Image.Height * FactorY);
 				}
 				ResizeImage(Title, SourceFolder, TargetFolder, Width, Height, Method);
 			}
