@@ -160,7 +160,7 @@ namespace Bve2Starter
 													string Value2 = SourceLines[k].Substring(l + 1).TrimStart();
 													try
 													{
-														int oldNeedleWidth = int.Parse(Value2, CultureInfo.InvariantCulture);
+														int SliceWidth = int.Parse(Value2, CultureInfo.InvariantCulture);
 														string Title = Value;
 														if (Path.GetExtension(Title).Length == 0)
 														{
@@ -178,9 +178,9 @@ namespace Bve2Starter
 														// image. Example: width 15, image 30x100, Factor 1.5
 														// gives f = 2. Math.Round rounds 22.5 to even,
 														// giving 22, so the needle becomes 44x150.
-														double f = (double)Width / oldNeedleWidth;
-														oldNeedleWidth = (int)Math.Round(oldNeedleWidth * Factor);
-														NeedleWidth = (int)Math.Round(oldNeedleWidth * f);
+														double f = (double)Width / SliceWidth;
+														SliceWidth = (int)Math.Round(SliceWidth * Factor);
+														NeedleWidth = (int)Math.Round(SliceWidth * f);
 														NeedleHeight = (int)Math.Round(Height * Factor);
 														SuccessfulResize = true;
 													}
@@ -207,8 +207,8 @@ namespace Bve2Starter
 								else if (CurrentSection == "digitalindicator" & String.Equals(Key, "number", StringComparison.InvariantCultureIgnoreCase))
 								{
 									bool SuccessfulResize = false;
-									int TotalSliceWidth = 0;
-									int SliceWidth = 0;
+									int NumbersWidth = 0;
+									int NumbersHeight = 0;
 									// Looks for the first size key in this section. The part after
 									// its comma is the value the image height is measured against.
 									for (int k = BlockStart; k < Lines.Length; k++)
@@ -231,8 +231,8 @@ namespace Bve2Starter
 													int f = Value2.IndexOf(",");
 													if (l > 0)
 													{
-														string WidthString = Value2.Substring(f + 1).TrimStart();
-														int NumbersWidth = int.Parse(WidthString, CultureInfo.InvariantCulture);
+														string HeightString = Value2.Substring(f + 1).TrimStart();
+														int SliceHeight = int.Parse(HeightString, CultureInfo.InvariantCulture);
 														string Title = Value;
 														if (Path.GetExtension(Title).Length == 0)
 														{
@@ -250,10 +250,10 @@ namespace Bve2Starter
 														// Then g = 10, the scaled part is 30, and the target
 														// is 24 wide by 300 high, so the height stays an
 														// exact multiple of the scaled value.
-														double g = (double)Height / NumbersWidth;
-														NumbersWidth = (int)Math.Round(NumbersWidth * Factor);
-														SliceWidth = (int)Math.Round(NumbersWidth * g);
-														TotalSliceWidth = (int)Math.Round(Width * Factor);
+														double g = (double)Height / SliceHeight;
+														SliceHeight = (int)Math.Round(SliceHeight * Factor);
+														NumbersHeight = (int)Math.Round(SliceHeight * g);
+														NumbersWidth = (int)Math.Round(Width * Factor);
 														SuccessfulResize = true;
 														break;
 													}
@@ -272,7 +272,7 @@ namespace Bve2Starter
 									}
 									if (SuccessfulResize)
 									{
-										ResizeImage(Value, PanelFolder, TargetFolder, TotalSliceWidth, SliceWidth, Method);
+										ResizeImage(Value, PanelFolder, TargetFolder, NumbersWidth, NumbersHeight, Method);
 									}
 									else
 									{
