@@ -145,7 +145,7 @@ namespace Bve2Starter
 									// while success breaks out of the scan.
 									for (int k = BlockStart; k < Lines.Length; k++)
 									{
-										if (Lines[k].StartsWith("[") & Lines[k].EndsWith("]"))
+										if (SourceLines[k].StartsWith("[") & SourceLines[k].EndsWith("]"))
 										{
 											break;
 										}
@@ -213,7 +213,7 @@ namespace Bve2Starter
 									// its comma is the value the image height is measured against.
 									for (int k = BlockStart; k < Lines.Length; k++)
 									{
-										if (Lines[k].StartsWith("[") & Lines[k].EndsWith("]"))
+										if (SourceLines[k].StartsWith("[") & SourceLines[k].EndsWith("]"))
 										{
 											break;
 										}
